@@ -27,7 +27,8 @@ namespace Tests
             Assert.Equal(AuthHeader.GetAuthorization("cid"), Header(request, "Authorization"));
             Assert.Equal("SHA256", Header(request, "signaturemethod"));
             var timestamp = Header(request, "timestamp");
-            Assert.InRange(long.Parse(timestamp), DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 5, DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 5);
+            var now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            Assert.InRange(long.Parse(timestamp), now - 5, now + 5);
             var nonce = Header(request, "nonce");
             Assert.True(Guid.TryParse(nonce, out _));
             // One signature under two names: the https form signed by the other part must match.
