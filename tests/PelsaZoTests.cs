@@ -1,5 +1,7 @@
 using System;
+using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using PelsaZo;
 using Xunit;
 
@@ -13,6 +15,16 @@ namespace Tests
             var authData = AuthData.GetAuthData("5060990580000217499", "1111", "2004");
 
             Assert.Equal(256, Convert.FromBase64String(authData).Length);
+        }
+
+        [Fact]
+        public void GetAuthData_ParallelCalls_EachGetOwnKeyBlock()
+        {
+            var results = new string[200];
+            Parallel.For(0, results.Length, i => results[i] = AuthData.GetAuthData("5060990580000217499", "1111", "2004"));
+
+            Assert.All(results, r => Assert.Equal(256, Convert.FromBase64String(r).Length));
+            Assert.Equal(results.Length, results.Distinct().Count());
         }
 
         [Theory]

@@ -47,7 +47,7 @@ namespace PelsaZo
 
             if (encrypt)
             {
-                using ((_rsa = new RSACryptoServiceProvider()))
+                using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider())
                 {
                     try
                     {
@@ -55,27 +55,25 @@ namespace PelsaZo
 
                         BigInteger modulus = new BigInteger(_getModulus, 16);
                         BigInteger exp = new BigInteger(_getPublicExponent, 16);
-                        _rsaPublicParam = new RsaKeyParameters(false, modulus, exp);
+                        RsaKeyParameters rsaPublicParam = new RsaKeyParameters(false, modulus, exp);
                        
                         RSAParameters rsaParams = new RSAParameters();
-                        rsaParams.Modulus = _rsaPublicParam.Modulus.ToByteArrayUnsigned();
-                        rsaParams.Exponent = _rsaPublicParam.Exponent.ToByteArrayUnsigned();
+                        rsaParams.Modulus = rsaPublicParam.Modulus.ToByteArrayUnsigned();
+                        rsaParams.Exponent = rsaPublicParam.Exponent.ToByteArrayUnsigned();
                        
-                        _rsa.ImportParameters(rsaParams);
+                        rsa.ImportParameters(rsaParams);
 
                         // encrypt the data
-                        byte[] encrypted = _rsa.Encrypt(plainTextBytes, false);
+                        byte[] encrypted = rsa.Encrypt(plainTextBytes, false);
 
                         // encoding the encrypted data in base 64
-                        _base64Encrypted = Convert.ToBase64String(encrypted);
+                        cardData = Convert.ToBase64String(encrypted);
                     }
                     catch (Exception ex)
                     {
-                        _base64Encrypted = "Unable to encrypt:" + ex;
+                        cardData = "Unable to encrypt:" + ex;
                     }
                 }
-
-                cardData = _base64Encrypted;
             }
 
             else
