@@ -11,7 +11,7 @@ namespace JalroNia
 {
     public class ElmevioRequestAuth
     {
-        private static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+        private static readonly DateTime Epoch = DateTime.UnixEpoch;
 
         /// <summary>
         /// Generates the authentication headers required for making requests to the marketplace

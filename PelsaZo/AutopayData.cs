@@ -113,7 +113,7 @@ namespace PelsaZo
 
     public class AuthHeader
     {
-        private static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+        private static readonly DateTime Epoch = DateTime.UnixEpoch;
 
         public static string GetTimeStamp()
         {
