@@ -101,8 +101,7 @@ namespace JalroNia
             // HttpUtility.UrlEncode emits lowercase hex escapes such as "%2f"; this uppercases
             // them to "%2F", so the signed string uses uppercase escapes.
             var regex = new Regex("%[a-f0-9]{2}");
-            var encode = regex.Replace(urlEncoded, m => m.Value.ToUpperInvariant());
-            return encode;
+            return regex.Replace(urlEncoded, m => m.Value.ToUpperInvariant());
         }
     }
 }
