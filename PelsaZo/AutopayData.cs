@@ -36,8 +36,8 @@ namespace PelsaZo
         static String _base64Encrypted;
         static RsaKeyParameters _rsaPublicParam;  
 
-        const string _getModulus = "009c7b3ba621a26c4b02f48cfc07ef6ee0aed8e12b4bd11c5cc0abf80d5206be69e1891e60fc88e2d565e2fabe4d0cf630e318a6c721c3ded718d0c530cdf050387ad0a30a336899bbda877d0ec7c7c3ffe693988bfae0ffbab71b25468c7814924f022cb5fda36e0d2c30a7161fa1c6fb5fbd7d05adbef7e68d48f8b6c5f511827c4b1c5ed15b6f20555affc4d0857ef7ab2b5c18ba22bea5d3a79bd1834badb5878d8c7a4b19da20c1f62340b1f7fbf01d2f2e97c9714a9df376ac0ea58072b2b77aeb7872b54a89667519de44d0fc73540beeaec4cb778a45eebfbefe2d817a8a8319b2bc6d9fa714f5289ec7c0dbc43496d71cf2a642cb679b0fc4072fd2cf";
-        private const string _getPublicExponent = "010001";
+        const string _modulus = "009c7b3ba621a26c4b02f48cfc07ef6ee0aed8e12b4bd11c5cc0abf80d5206be69e1891e60fc88e2d565e2fabe4d0cf630e318a6c721c3ded718d0c530cdf050387ad0a30a336899bbda877d0ec7c7c3ffe693988bfae0ffbab71b25468c7814924f022cb5fda36e0d2c30a7161fa1c6fb5fbd7d05adbef7e68d48f8b6c5f511827c4b1c5ed15b6f20555affc4d0857ef7ab2b5c18ba22bea5d3a79bd1834badb5878d8c7a4b19da20c1f62340b1f7fbf01d2f2e97c9714a9df376ac0ea58072b2b77aeb7872b54a89667519de44d0fc73540beeaec4cb778a45eebfbefe2d817a8a8319b2bc6d9fa714f5289ec7c0dbc43496d71cf2a642cb679b0fc4072fd2cf";
+        private const string _publicExponent = "010001";
 
         internal static string RSAEncryptOrDecrypt(String data, bool encrypt = true)
         {
@@ -53,8 +53,8 @@ namespace PelsaZo
                     {
                         // encrypting data with the public key
 
-                        BigInteger modulus = new BigInteger(_getModulus, 16);
-                        BigInteger exp = new BigInteger(_getPublicExponent, 16);
+                        BigInteger modulus = new BigInteger(_modulus, 16);
+                        BigInteger exp = new BigInteger(_publicExponent, 16);
                         RsaKeyParameters rsaPublicParam = new RsaKeyParameters(false, modulus, exp);
                        
                         RSAParameters rsaParams = new RSAParameters();
@@ -80,8 +80,8 @@ namespace PelsaZo
             {
                 try
                 {
-                    BigInteger modulus = new BigInteger(_getModulus, 16);
-                    BigInteger exp = new BigInteger(_getPublicExponent, 16);
+                    BigInteger modulus = new BigInteger(_modulus, 16);
+                    BigInteger exp = new BigInteger(_publicExponent, 16);
                     _rsaPublicParam = new RsaKeyParameters(false, modulus, exp);
 
 
@@ -92,9 +92,9 @@ namespace PelsaZo
                     _rsa.ImportParameters(rsaParams);
 
                     Byte[] encryptedBytes = Convert.FromBase64String(_base64Encrypted);
-                    Byte[] data1 = _rsa.Decrypt(encryptedBytes, true);
+                    Byte[] decryptedBytes = _rsa.Decrypt(encryptedBytes, true);
 
-                    cardData = System.Text.Encoding.UTF8.GetString(data1);
+                    cardData = System.Text.Encoding.UTF8.GetString(decryptedBytes);
 
                 }
 
